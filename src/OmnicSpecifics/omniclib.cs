@@ -321,6 +321,12 @@ namespace OmnicSpecifics
         // To enable char type conversions.
         internal Encoding m_charEncoder;
 
+        // .NET serves the ANSI code pages only once their provider is registered.
+        static OmLibHeader()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public OmLibHeader()
         {
             this.m_DTfieldList = new List<OmLibFieldInfo>();
@@ -628,7 +634,7 @@ namespace OmnicSpecifics
 
         /// <summary>
         /// Gives old-style status only to file names starting with "sea" followed by digits under
-        /// 200. Substring(0, index-1) drops the last digit, and with no digits it throws.
+        /// 200, the number made of all the digits; with no digits it throws.
         /// </summary>
         internal void ExtractVerInfo(string libFileName)
         {
@@ -651,7 +657,7 @@ namespace OmnicSpecifics
                     index++;
 
                 // convert to integer -- the v in v123.
-                int vernum = Convert.ToInt32(fns.Substring(0,index-1));
+                int vernum = Convert.ToInt32(fns.Substring(0,index));
 
                 if (vernum < 200)
                 {
