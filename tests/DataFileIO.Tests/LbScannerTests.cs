@@ -67,11 +67,16 @@ namespace DataFileIO.Tests
          return new LbLibrary().Field(101, "Compound name").Entry(false, data, "Acetone");
       }
 
+      private static IVectorAxis Axis(IRSpectra s, int index)
+      {
+         IVectorAxis axis = null;
+         ((IDataVector)s).GetAxisByIndex(index, ref axis);
+         return axis;
+      }
+
       private static double[] YValues(IRSpectra s)
       {
-         IVectorAxis y = null;
-         ((IDataVector)s).GetAxisByIndex(1, ref y);
-         return y.GetData();
+         return Axis(s, 1).GetData();
       }
 
       private static T Param<T>(IRSpectra s)
@@ -191,10 +196,8 @@ namespace DataFileIO.Tests
       {
          IRSpectra s = LbReader.makeObj(WriteSolvents(), 0);
 
-         IVectorAxis x = null;
-         IVectorAxis y = null;
-         ((IDataVector)s).GetAxisByIndex(0, ref x);
-         ((IDataVector)s).GetAxisByIndex(1, ref y);
+         IVectorAxis x = Axis(s, 0);
+         IVectorAxis y = Axis(s, 1);
          Assert.Equal(4000.0, x.First);
          Assert.Equal(400.0, x.Last);
          Assert.Equal(3, x.NumElements);
@@ -290,9 +293,7 @@ namespace DataFileIO.Tests
          IRSpectra s = LbReader.makeObj(lib.Write(m_folder, "percent"), 0);
 
          Assert.Equal(100.0, YValues(s)[1], 3);
-         IVectorAxis y = null;
-         ((IDataVector)s).GetAxisByIndex(1, ref y);
-         Assert.Equal("%Transmittance", y.AxisUnitTextLong);
+         Assert.Equal("%Transmittance", Axis(s, 1).AxisUnitTextLong);
       }
 
       [Fact]
@@ -322,10 +323,7 @@ namespace DataFileIO.Tests
          LbLibrary lib = OneEntry(1.0);
          lib.RangeStart = "4000,5";
 
-         IVectorAxis x = null;
-         ((IDataVector)LbReader.makeObj(lib.Write(m_folder, "comma"), 0)).GetAxisByIndex(0, ref x);
-
-         Assert.Equal(4000.5, x.First);
+         Assert.Equal(4000.5, Axis(LbReader.makeObj(lib.Write(m_folder, "comma"), 0), 0).First);
       }
 
       [Fact]
