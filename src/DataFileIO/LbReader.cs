@@ -27,15 +27,25 @@ namespace DataFileIO
             // Get header info
             OmLibHeader retRec = new OmLibHeader();
 
-            // A parse exception here escapes before Close, leaving the file open until
-            // finalization.
             FileStream lbd = new FileStream(lbdFile,FileMode.Open,FileAccess.Read);
-            retRec.LoadFromStream(lbd);
-            lbd.Close(); lbd.Dispose(); lbd = null;
+            try
+            {
+                retRec.LoadFromStream(lbd);
+            }
+            finally
+            {
+                lbd.Close(); lbd.Dispose(); lbd = null;
+            }
 
             FileStream lbt = new FileStream(lbtFile,FileMode.Open,FileAccess.Read);
-            retRec.LoadFromStream2(lbt);
-            lbt.Close(); lbt.Dispose(); lbt = null;
+            try
+            {
+                retRec.LoadFromStream2(lbt);
+            }
+            finally
+            {
+                lbt.Close(); lbt.Dispose(); lbt = null;
+            }
 
             return retRec;
         }
@@ -52,8 +62,14 @@ namespace DataFileIO
                 LbScanner  scanner = new LbScanner();
                 if (scanner.Open(fn))
                 {
-                    retRec = scanner.GetEntryAt(idx);
-                    scanner.Close();
+                    try
+                    {
+                        retRec = scanner.GetEntryAt(idx);
+                    }
+                    finally
+                    {
+                        scanner.Close();
+                    }
                 }
             }
             return retRec;

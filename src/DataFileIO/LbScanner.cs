@@ -47,18 +47,22 @@ namespace DataFileIO
          {
             IRSpectra s = null;
             LbScanner omreader = new LbScanner();
-            int recnum = 0;
             if (omreader.Open(fileName))
             {
-               s = omreader.GetFirstEntry();
-               while (s != null)
+               try
                {
-                  catalog[recnum] = s.Title;
-                  recnum++;
-                  s = omreader.GetNextEntry();
+                  s = omreader.GetFirstEntry();
+                  while (s != null)
+                  {
+                     // keyed by the entry number that makeObj(fileName, index) takes
+                     catalog[omreader.m_entryNum] = s.Title;
+                     s = omreader.GetNextEntry();
+                  }
                }
-
-               omreader.Close();
+               finally
+               {
+                  omreader.Close();
+               }
             }
          }
 
@@ -114,11 +118,19 @@ namespace DataFileIO
          m_fsDtData = new FileStream(lbdName, FileMode.Open, FileAccess.Read);
          m_fsTxData = new FileStream(lbtName, FileMode.Open, FileAccess.Read);
 
-         m_libHdr = new OmLibHeader();
-         m_libHdr.LoadFromStream(m_fsDtData);
-         m_libHdr.LoadFromStream2(m_fsTxData);
-         m_libHdr.ExtractVerInfo(lbtName);
-         m_libHdr.SetLoadOptions(optionFlags);
+         try
+         {
+            m_libHdr = new OmLibHeader();
+            m_libHdr.LoadFromStream(m_fsDtData);
+            m_libHdr.LoadFromStream2(m_fsTxData);
+            m_libHdr.ExtractVerInfo(lbtName);
+            m_libHdr.SetLoadOptions(optionFlags);
+         }
+         catch
+         {
+            Close();
+            throw;
+         }
 
          return true;
       }
@@ -296,14 +308,19 @@ namespace DataFileIO
             LbScanner omreader = new LbScanner();
             if (omreader.Open(fileName))
             {
-               s = omreader.GetFirstEntry();
-               while (s != null)
+               try
                {
-                  objs.Add(s);
-                  s = omreader.GetNextEntry();
+                  s = omreader.GetFirstEntry();
+                  while (s != null)
+                  {
+                     objs.Add(s);
+                     s = omreader.GetNextEntry();
+                  }
                }
-
-               omreader.Close();
+               finally
+               {
+                  omreader.Close();
+               }
             }
          }
 

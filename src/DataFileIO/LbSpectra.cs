@@ -62,7 +62,7 @@ namespace DataFileIO
          dataSize = (int)dataLength;
          sData.Position = pos;
          byte[] buffer = new byte[dataSize];
-         sData.Read(buffer, 0, dataSize);
+         sData.ReadExactly(buffer, 0, dataSize);
 
          MemoryStream m = new MemoryStream(buffer);
 
@@ -188,7 +188,7 @@ namespace DataFileIO
 
             // attempt to guess at a laser frequency from .. the spacing of the data
             double a = omlhObj.m_dataSpacing;
-            while (a < 10000.0)
+            while (a > 0 && a < 10000.0)
             {
                a *= 2;
             }
@@ -308,7 +308,7 @@ namespace DataFileIO
                if(currChar == ',')
                   currChar = '.';
 
-               IsNumDig = isNumber(currChar, AllowFloats);
+               IsNumDig = isNumber(currChar, AllowFloats && newString.ToString().IndexOf('.') < 0);
             } while(IsNumDig);
          }
          // Precaution against failure - always return a vaguely valid string

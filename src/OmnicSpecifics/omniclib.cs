@@ -634,7 +634,7 @@ namespace OmnicSpecifics
 
         /// <summary>
         /// Gives old-style status only to file names starting with "sea" followed by digits under
-        /// 200, the number made of all the digits; with no digits it throws.
+        /// 200, the number made of all the digits.
         /// </summary>
         internal void ExtractVerInfo(string libFileName)
         {
@@ -643,7 +643,7 @@ namespace OmnicSpecifics
             //
             string	libFname   = System.IO.Path.GetFileNameWithoutExtension(libFileName).ToLower();
 
-            if (libFname.StartsWith("sea"))
+            if (libFname.StartsWith("sea") && libFname.Length > 3 && char.IsDigit(libFname[3]))
             {
                 //
                 // version info is in the file name after the "sea"
@@ -962,8 +962,8 @@ namespace OmnicSpecifics
                         // The fourth byte must be read after x, y and z, because all four share
                         // the stream position.
                         temp = (uint)( (ushort)(s.ReadByte()^m_xorValue) << 24 );
-                        temp |= (uint)( z<<8 );
-                        temp |= (uint)( y<<16 );
+                        temp |= (uint)( z<<16 );
+                        temp |= (uint)( y<<8 );
                         temp |=		   ( x );
                         envalue.AppendFormat("{0:x}", temp);
                         break;

@@ -152,11 +152,14 @@ namespace DataFileIO.Tests
       }
 
       [Fact]
-      public void CatalogListsTheLiveTitles()
+      public void CatalogListsTheLiveTitlesByTheirReadIndex()
       {
-         Dictionary<int, string> catalog = GroupReader.GetGroupCatalog(WriteSolvents());
+         string lbt = WriteSolvents();
+         Dictionary<int, string> catalog = GroupReader.GetGroupCatalog(lbt);
 
-         Assert.Equal(new Dictionary<int, string> { { 0, "Acetone" }, { 1, "Chloroform" } }, catalog);
+         Assert.Equal(new Dictionary<int, string> { { 0, "Acetone" }, { 2, "Chloroform" } }, catalog);
+         foreach (KeyValuePair<int, string> entry in catalog)
+            Assert.Equal(entry.Value, ((IRSpectra)GroupReader.makeObj(lbt, entry.Key)).Title);
       }
 
       [Fact]
@@ -277,10 +280,12 @@ namespace DataFileIO.Tests
 
          double[] old = YValues(LbReader.makeObj(lib.Write(m_folder, "sea150"), 0));
          double[] current = YValues(LbReader.makeObj(lib.Write(m_folder, "sea250"), 0));
+         double[] noVersion = YValues(LbReader.makeObj(lib.Write(m_folder, "seawater"), 0));
 
          Assert.Equal(0.001, old[0], 6);
          Assert.Equal(1.001, old[1], 6);
          Assert.Equal(new double[] { 0, 65535 }, current);
+         Assert.Equal(current, noVersion);
       }
 
       [Fact]
@@ -333,6 +338,32 @@ namespace DataFileIO.Tests
             .Entry(false, AcetoneData, "Acetone", "2 11 3 2");
 
          Assert.Equal(0u, Param<BenchInfo>(LbReader.makeObj(lib.Write(m_folder, "bs"), 0)).BeamsplitterID);
+      }
+
+      [Fact]
+      public void DifferenceHeaderNumberEndsAtASecondDecimalPoint()
+      {
+         LbLibrary lib = new LbLibrary().Field(101, "Compound name").Field(104, "Header differences")
+            .Entry(false, AcetoneData, "Acetone", "2 11 7 2.5,18");
+         IRSpectra s = LbReader.makeObj(lib.Write(m_folder, "dots"), 0);
+
+         Assert.Equal(2.5f, Param<SpectralInfo>(s).SampleSpacing);
+         Assert.Equal(18u, Param<BenchInfo>(s).DigitizerBits);
+      }
+
+      [Fact]
+      public void DataPointerFieldIsReadLowByteFirst()
+      {
+         // The writer's length byte, 3, is the pointer's low byte; the three characters follow it.
+         string lbt = new LbLibrary().Field(101, "Compound name").Field(611, "Pointer")
+            .Entry(false, AcetoneData, "Acetone", "\u0001\u0002\u0004").Write(m_folder, "pointer");
+         OmLibHeader header = LbReader.getLbHeader(lbt);
+
+         using (FileStream s = File.OpenRead(lbt))
+         {
+            s.Position = header.m_headerTXsize + 2;
+            Assert.Equal("4020103", header.GetLibEntry(s).m_fieldText[1]);
+         }
       }
 
       [Fact]
