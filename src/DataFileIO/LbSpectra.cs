@@ -132,13 +132,13 @@ namespace DataFileIO
          // convert to percentage? take this from dataformat
          switch (omlhObj.m_dataFormat)
          {
-            case 16: // single beam, convert to percentage
+            case OmLibHeader.NICPRM_PERCENTTRAN_AXIS: // single beam, convert to percentage
                double SampleSpacing = Math.Pow(2.0, 8 * omlhObj.m_dataResolution);
                scale = (float)(100.0 / (SampleSpacing - 1));
                for (long i = 0; i < omlhObj.m_numPoints; ++i)
                   data[i] *= scale;
                break;
-            case 17: // transmittance
+            case OmLibHeader.NICPRM_ABSORBANCE_AXIS: // transmittance
 
                break;
          }
@@ -172,7 +172,7 @@ namespace DataFileIO
 
          if (omlhObj.m_numDeletedSpectra > 0)  // only do if there may be hidden tombstone data
          {
-            sData.Position = pos + dataSize + 4;  // skip over 4 padding bytes at end measurement parameters
+            sData.Position = pos + dataSize + OmLibHeader.AP36_DELETED_OFFSET;  // skip over 4 padding bytes at end measurement parameters
             omleObj.m_isDeleted = (sData.ReadByte() != 0);    // tombstone always 4 bytes in size
          }
 

@@ -34,13 +34,13 @@ namespace OmnicSpecifics
 
 				switch ( realType )
 				{
-					case 1:		//	internal type = text (0)
+					case OmLibHeader.AP36_CHARACTER:		//	internal type = text (0)
 						return false;
  
-					case 2:		//	internal type = float (4)
+					case OmLibHeader.AP36_REAL:		//	internal type = float (4)
 						return false;
 
-					case 3:		//	internal type = short (2)
+					case OmLibHeader.AP36_INTEGER:		//	internal type = short (2)
 						return false;
 
 					default:
@@ -448,28 +448,28 @@ namespace OmnicSpecifics
                 int	realType = finfo.ID/FIELD_TEXT_ENTRY;
                 switch ( realType )
                 {
-                    case 1:			//	internal type = text (0)
+                    case AP36_CHARACTER:			//	internal type = text (0)
                         dataOffset+=0;
                         break;
 
-                    case 2:			//	internal type = float (4)
+                    case AP36_REAL:			//	internal type = float (4)
                         dataOffset+=4;
                         break;
 
-                    case 3:			//	internal type = short (2)
+                    case AP36_INTEGER:			//	internal type = short (2)
                         dataOffset+=2;
                         break;
 
-                    case 4:			//	internal type = data
+                    case AP36_SPECTRAL:			//	internal type = data
                         dataOffset+=(m_dataResolution * m_numPoints);
                         break;
 
-                    case 5:			//	internal type = char (1)
+                    case AP36_CODE:			//	internal type = char (1)
                         dataOffset+=1;
                         break;
 
 
-                    case 6:			//	internal type = long (4)
+                    case AP36_ADDRESS:			//	internal type = long (4)
                         dataOffset+=4;
                         break;
 
@@ -577,27 +577,27 @@ namespace OmnicSpecifics
                 int	realType = finfo.ID/FIELD_TEXT_ENTRY;
                 switch ( realType )
                 {
-                    case 1:		//internal type = text (0)
+                    case AP36_CHARACTER:		//internal type = text (0)
                         dataOffset+=0;
                         break;
 
-                    case 2:		//internal type = float (4)
+                    case AP36_REAL:		//internal type = float (4)
                         dataOffset+=4;
                         break;
 
-                    case 3:		//internal type = short (2)
+                    case AP36_INTEGER:		//internal type = short (2)
                         dataOffset+=2;
                         break;
 
-                    case 4:		//internal type = data
+                    case AP36_SPECTRAL:		//internal type = data
                         dataOffset+=(m_dataResolution * m_numPoints);
                         break;
 
-                    case 5:		//internal type = char (1) 
+                    case AP36_CODE:		//internal type = char (1) 
                         dataOffset+=1;
                         break;
 
-                    case 6:		//internal type = long (4)
+                    case AP36_ADDRESS:		//internal type = long (4)
                         dataOffset+=4;
                         break;
 
@@ -886,8 +886,8 @@ namespace OmnicSpecifics
                 switch ( realType )
                 {
                     // FIELD_TEXT_ENTRY == 100
-                    case FIELD_TEXT_ENTRY + 0:
-                    case FIELD_TEXT_ENTRY + 1:
+                    case FIELD_TEXT_ENTRY:
+                    case FIELD_SPNAME:
                         //**************
                         //**TEXT FIELD**
                         //**************
@@ -977,7 +977,7 @@ namespace OmnicSpecifics
                         // Only text-group codes (100..199) are decoded; any other code is shown as
                         // "-" and its payload is skipped using the length byte, so the stream
                         // stays aligned.
-                        if ( (realType / FIELD_TEXT_ENTRY) == 1)
+                        if ( (realType / FIELD_TEXT_ENTRY) == AP36_CHARACTER)
                         {
                             for (int j = 0; j < nBytes; j++)
                             {
