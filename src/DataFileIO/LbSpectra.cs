@@ -28,21 +28,19 @@ namespace DataFileIO
          IVectorAxis ordinate = null;
          int dataSize = 0;
          long dataLength = 0;
-         OmLibHeader omlhObj = omlh;
-         OmLibEntry omleObj = omle;
 
-         if (omlhObj.m_oldStyleFormat)
+         if (omlh.m_oldStyleFormat)
          {
-            switch (omlhObj.m_dataResolution)
+            switch (omlh.m_dataResolution)
             {
                case 1:
-                  dataLength = omlhObj.m_numPoints;
+                  dataLength = omlh.m_numPoints;
                   break;
                case 2:
-                  dataLength = (long)omlhObj.m_numPoints * 2;
+                  dataLength = (long)omlh.m_numPoints * 2;
                   break;
                case 4:
-                  dataLength = (long)omlhObj.m_numPoints * 4;
+                  dataLength = (long)omlh.m_numPoints * 4;
                   break;
                default:
                   throw new ArgumentOutOfRangeException("data-resolution");
@@ -50,12 +48,12 @@ namespace DataFileIO
          }
          else
          {
-            dataLength = (long)omlhObj.m_numPoints * omlhObj.m_dataResolution;  // changes were made by Omnic software at release 1.18.7
+            dataLength = (long)omlh.m_numPoints * omlh.m_dataResolution;  // changes were made by Omnic software at release 1.18.7
          }
 
-         long pos = omlhObj.m_headersize + (long)omlhObj.m_recordSize * idx;
+         long pos = omlh.m_headersize + (long)omlh.m_recordSize * idx;
 
-         if (omlhObj.m_numPoints < 0 || dataLength < omlhObj.m_numPoints || dataLength > int.MaxValue
+         if (omlh.m_numPoints < 0 || dataLength < omlh.m_numPoints || dataLength > int.MaxValue
              || pos < 0 || dataLength > sData.Length - pos)
             throw new ArgumentOutOfRangeException("num-points");
 
@@ -69,9 +67,9 @@ namespace DataFileIO
          float scale = 1f;
          float offset = 0f;
 
-         if (omlhObj.m_oldStyleFormat && omlhObj.m_decVersion < 4.0D)
+         if (omlh.m_oldStyleFormat && omlh.m_decVersion < 4.0D)
          {
-            double SampleSpacing = Math.Pow(2.0, 8 * omlhObj.m_dataResolution);
+            double SampleSpacing = Math.Pow(2.0, 8 * omlh.m_dataResolution);
             scale = (float)(1 / (SampleSpacing - 1)); // perform calculation with doubles, and convert to float
             offset = 0.001f;
          }
@@ -82,46 +80,46 @@ namespace DataFileIO
          // convert everything to a vector of doubles
          // conversion factor taken from 20kg-phos.spg 20%patsy.spg, 40%kaolin.spg and 60%orthorhombicsulf.spg with 40 bit depth
          // conversion factor taken from 060-954 - PYRITE.SPA, 060-1457 - QUARTZ - LARGE GRAIN.SPA with 16 bit depth
-         double[] data = new double[omlhObj.m_numPoints];
-         if (!omlhObj.m_oldStyleFormat)
+         double[] data = new double[omlh.m_numPoints];
+         if (!omlh.m_oldStyleFormat)
          {
-            switch (omlhObj.m_dataResolution)
+            switch (omlh.m_dataResolution)
             {
                case 1:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadByte() * scale + offset;
                   break;
                case 2:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadUInt16() * scale + offset;
                   break;
                case 4:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadSingle() * scale + offset;
                   break;
                case 8:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadDouble() * scale + offset;
                   break;
             }
          }
          else
          {
-            switch (omlhObj.m_dataResolution)
+            switch (omlh.m_dataResolution)
             {
                case 1:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadByte() * scale + offset;
                   break;
 
                case 2:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadUInt16() * scale + offset;
 
                   break;
 
                case 4:
-                  for (long i = 0; i < omlhObj.m_numPoints; ++i)
+                  for (long i = 0; i < omlh.m_numPoints; ++i)
                      data[i] = reader.ReadSingle() * scale + offset;
                   break;
             }
@@ -130,12 +128,12 @@ namespace DataFileIO
          reader.Close();
 
          // convert to percentage? take this from dataformat
-         switch (omlhObj.m_dataFormat)
+         switch (omlh.m_dataFormat)
          {
             case OmLibHeader.NICPRM_PERCENTTRAN_AXIS: // single beam, convert to percentage
-               double SampleSpacing = Math.Pow(2.0, 8 * omlhObj.m_dataResolution);
+               double SampleSpacing = Math.Pow(2.0, 8 * omlh.m_dataResolution);
                scale = (float)(100.0 / (SampleSpacing - 1));
-               for (long i = 0; i < omlhObj.m_numPoints; ++i)
+               for (long i = 0; i < omlh.m_numPoints; ++i)
                   data[i] *= scale;
                break;
             case OmLibHeader.NICPRM_ABSORBANCE_AXIS: // transmittance
@@ -143,13 +141,13 @@ namespace DataFileIO
                break;
          }
 
-         if (omlhObj.m_libType == 1)
+         if (omlh.m_libType == 1)
          {
-            this.Title = (string)omleObj.m_fieldText[1];
+            this.Title = (string)omle.m_fieldText[1];
          }
          else
          {
-            this.Title = (string)omleObj.m_fieldText[0];
+            this.Title = (string)omle.m_fieldText[0];
          }
 
          ((IDataVector)this).GetAxisByIndex(0, ref axis);
@@ -157,11 +155,11 @@ namespace DataFileIO
          ordinate.ImplicitData = false;
          ordinate.First = 0.0;
          ordinate.Last = 1.0;
-         ordinate.AxisUnit = omlhObj.m_dataFormat;
+         ordinate.AxisUnit = omlh.m_dataFormat;
          // abscissa
-         axis.First = omlhObj.m_rangeStart;  // wavenumbers
-         axis.Last = omlhObj.m_rangeEnd;
-         axis.AxisUnit = omlhObj.m_dataType; // WAVENUMBERS_CM
+         axis.First = omlh.m_rangeStart;  // wavenumbers
+         axis.Last = omlh.m_rangeEnd;
+         axis.AxisUnit = omlh.m_dataType; // WAVENUMBERS_CM
 
          axis.AxisUnitTextLong = DataVectorStrings.GetLongAxisTitle((AxisTypes)axis.AxisUnit);
          ordinate.AxisUnitTextLong = DataVectorStrings.GetLongAxisTitle((AxisTypes)ordinate.AxisUnit);
@@ -170,24 +168,24 @@ namespace DataFileIO
          axis.NumElements = ordinate.NumElements;
 
 
-         if (omlhObj.m_numDeletedSpectra > 0)  // only do if there may be hidden tombstone data
+         if (omlh.m_numDeletedSpectra > 0)  // only do if there may be hidden tombstone data
          {
             sData.Position = pos + dataSize + OmLibHeader.AP36_DELETED_OFFSET;  // skip over 4 padding bytes at end measurement parameters
-            omleObj.m_isDeleted = (sData.ReadByte() != 0);    // tombstone always 4 bytes in size
+            omle.m_isDeleted = (sData.ReadByte() != 0);    // tombstone always 4 bytes in size
          }
 
          // start generating export data structure
          SpectralInfo specInfo = null;
-         if (!omlhObj.m_modeAbridged)
+         if (!omlh.m_modeAbridged)
          {
             specInfo = new SpectralInfo();
             specInfo.DataType = 0x03;
-            specInfo.SampleSpacing = (float)omlhObj.m_dataSpacing;
+            specInfo.SampleSpacing = (float)omlh.m_dataSpacing;
             specInfo.NumScans = 1;
-            specInfo.NumScanPoints = (uint)omlhObj.m_numPoints;
+            specInfo.NumScanPoints = (uint)omlh.m_numPoints;
 
             // attempt to guess at a laser frequency from .. the spacing of the data
-            double a = omlhObj.m_dataSpacing;
+            double a = omlh.m_dataSpacing;
             while (a > 0 && a < 10000.0)
             {
                a *= 2;
@@ -196,23 +194,23 @@ namespace DataFileIO
 
 
             // Try to add header information
-            ParamObjects.Add(new DataContainers.InternalInfo(omlhObj.m_isUserType));
+            ParamObjects.Add(new DataContainers.InternalInfo(omlh.m_isUserType));
 
             // Old code.. appends additional data
             System.Text.StringBuilder libaryComments = new System.Text.StringBuilder();
             libaryComments.Append("Extracted from library: ");
 
-            string loc = omlhObj.m_title.Trim();
+            string loc = omlh.m_title.Trim();
             if (loc.Length > 0)
                libaryComments.AppendLine(loc);
             else
                libaryComments.AppendLine("(unnamed library)");
 
             libaryComments.Append("Created by: ");
-            loc = omlhObj.m_company.Trim();
+            loc = omlh.m_company.Trim();
             if (loc.Length > 0)
                libaryComments.AppendLine(loc);
-            loc = omlhObj.m_copyright.Trim();
+            loc = omlh.m_copyright.Trim();
             if (loc.Length > 0)
                libaryComments.AppendLine(", " + loc);
 
@@ -226,16 +224,16 @@ namespace DataFileIO
          DataContainers.StringTable stringTable = new DataContainers.StringTable();
          this.ParamObjects.Add(stringTable);
 
-         int fieldsUsed = omlhObj.m_TXfieldList.Count;
+         int fieldsUsed = omlh.m_TXfieldList.Count;
       
          for(int l = 0; l < fieldsUsed; l++)
          {
-            OmLibFieldInfo thisField = omlhObj.m_TXfieldList[l];
+            OmLibFieldInfo thisField = omlh.m_TXfieldList[l];
 
             if (thisField.isInternalField)
                continue;
 
-            string fieldText = omleObj.m_fieldText[l].ToString();
+            string fieldText = omle.m_fieldText[l].ToString();
 
             if (thisField.Name.Contains("Header differences"))
             {
@@ -257,7 +255,7 @@ namespace DataFileIO
 
          if (specInfo != null)
          {
-            ParamObjects.Add((object)specInfo);
+            ParamObjects.Add(specInfo);
          }
       }
 
@@ -398,8 +396,7 @@ namespace DataFileIO
             bi.DetectorID = Convert.ToUInt32(numString); 
 
             numString = getNumericString(omf, false);
-            uint ltmp = Convert.ToUInt32(numString);
-            bi.BeamsplitterID = translateBeamSplitterID(ltmp);
+            bi.BeamsplitterID = translateBeamSplitterID(Convert.ToUInt32(numString));
 
             numString = getNumericString(omf, true);
             si.SampleSpacing = Convert.ToSingle(numString, System.Globalization.CultureInfo.InvariantCulture);

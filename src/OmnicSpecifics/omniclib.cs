@@ -390,8 +390,6 @@ namespace OmnicSpecifics
             m_numDTFields        = GetIntField(s,AP36_DATA_NUM_FIELDS_POS,AP36_DATA_NUM_FIELDS_LEN);
             m_recordSize         = GetLongField(s,AP36_DATA_RECORD_SIZE_POS,AP36_DATA_RECORD_SIZE_LEN);
 
-            Byte    xorByte		 = GetByteField(s,AP36_DATA_XOR_POS);
-
             // The version text's first whitespace-separated token must parse as an
             // invariant-culture number, otherwise double.Parse throws; from 2.0 on the
             // deleted-spectra count is present.
@@ -437,7 +435,7 @@ namespace OmnicSpecifics
             for ( int k=0; k<max_nfields; k++ )
             {		
                 OmLibFieldInfo finfo = new OmLibFieldInfo();
-                finfo.ID  = GetIntField(s, (int)(AP36_DATA_FIELDS_POS) + fieldSize*k, AP36_DATA_FIELD_CODE_LEN);
+                finfo.ID  = GetIntField(s, AP36_DATA_FIELDS_POS + fieldSize*k, AP36_DATA_FIELD_CODE_LEN);
                 // Offset is the running byte position of this field inside a data record, summed
                 // from the sizes of the fields before it. For example codes 201, 301 and 401 give
                 // offsets 0, 4 and 6, with the spectral block sized resolution times point count.
@@ -489,8 +487,6 @@ namespace OmnicSpecifics
                 int		fieldPos	= AP36_DATA_FIELDS_POS + i*fieldSize;		// 424 + 28*i
 
                 int realType = GetIntField(s, fieldPos, AP36_DATA_FIELD_CODE_LEN)/FIELD_TEXT_ENTRY;
-                fieldName = "";
-
                 fieldName=GetStrField(s, fieldPos + AP36_DATA_FIELD_CODE_LEN,AP36_DATA_FIELD_TEXT_LEN);
 
                 fieldName = fieldName.TrimEnd(COMMAVALUES);
@@ -569,7 +565,7 @@ namespace OmnicSpecifics
             for ( int i=0; i<nfields; i++ )
             {		
                 OmLibFieldInfo finfo = new OmLibFieldInfo();
-                finfo.ID  = GetIntField(s, (int)(AP36_TEXT_FIELDS_POS) + codeSize*i, AP36_TEXT_FIELD_CODE_LEN);
+                finfo.ID  = GetIntField(s, AP36_TEXT_FIELDS_POS + codeSize*i, AP36_TEXT_FIELD_CODE_LEN);
                 finfo.Offset = dataOffset;
 
                 this.m_TXfieldList.Add(finfo);
@@ -616,10 +612,6 @@ namespace OmnicSpecifics
             {												
                 int		fieldPos	= AP36_TEXT_FIELDS_POS + i*codeSize;		// 624 + 28*i
 
-                int fieldcode = GetIntField(s, fieldPos, AP36_TEXT_FIELD_CODE_LEN);	
-                int	realType = fieldcode/FIELD_TEXT_ENTRY;
-
-                fieldName = "";
                 fieldName = GetStrField(s, fieldPos + AP36_TEXT_FIELD_CODE_LEN,AP36_TEXT_FIELD_TEXT_LEN);
                 
                 fieldName = fieldName.TrimEnd(COMMAVALUES);
@@ -755,7 +747,6 @@ namespace OmnicSpecifics
 
             if (chCount==1)
             {
-                int i = 0;
                 bool ok = true;
                 newstr = "";
 
@@ -790,7 +781,6 @@ namespace OmnicSpecifics
                         newstr = newstr + c;
                     }
 
-                    i++;
                 }
             }
 
