@@ -69,8 +69,8 @@ namespace DataFileIO
 
          if (omlh.m_oldStyleFormat && omlh.m_decVersion < 4.0D)
          {
-            double SampleSpacing = Math.Pow(2.0, 8 * omlh.m_dataResolution);
-            scale = (float)(1 / (SampleSpacing - 1)); // perform calculation with doubles, and convert to float
+            double numLevels = Math.Pow(2.0, 8 * omlh.m_dataResolution);
+            scale = (float)(1 / (numLevels - 1)); // perform calculation with doubles, and convert to float
             offset = 0.001f;
          }
 
@@ -131,8 +131,8 @@ namespace DataFileIO
          switch (omlh.m_dataFormat)
          {
             case OmLibHeader.NICPRM_PERCENTTRAN_AXIS: // single beam, convert to percentage
-               double SampleSpacing = Math.Pow(2.0, 8 * omlh.m_dataResolution);
-               scale = (float)(100.0 / (SampleSpacing - 1));
+               double numLevels = Math.Pow(2.0, 8 * omlh.m_dataResolution);
+               scale = (float)(100.0 / (numLevels - 1));
                for (long i = 0; i < omlh.m_numPoints; ++i)
                   data[i] *= scale;
                break;
@@ -185,12 +185,12 @@ namespace DataFileIO
             specInfo.NumScanPoints = (uint)omlh.m_numPoints;
 
             // attempt to guess at a laser frequency from .. the spacing of the data
-            double a = omlh.m_dataSpacing;
-            while (a > 0 && a < 10000.0)
+            double laserFrequency = omlh.m_dataSpacing;
+            while (laserFrequency > 0 && laserFrequency < 10000.0)
             {
-               a *= 2;
+               laserFrequency *= 2;
             }
-            specInfo.LaserFrequency = (float)a;
+            specInfo.LaserFrequency = (float)laserFrequency;
 
 
             // Try to add header information

@@ -479,7 +479,7 @@ namespace OmnicSpecifics
             }
 
             // Fill fieldList[] with textual names from 
-            char[] COMMAVALUES = new char[] {' '};
+            char[] SPACEVALUES = new char[] {' '};
 
             string	fieldName	= "";
             for ( int i=0; i<m_numDTFields; i++)
@@ -489,8 +489,8 @@ namespace OmnicSpecifics
                 int realType = GetIntField(s, fieldPos, AP36_DATA_FIELD_CODE_LEN)/FIELD_TEXT_ENTRY;
                 fieldName=GetStrField(s, fieldPos + AP36_DATA_FIELD_CODE_LEN,AP36_DATA_FIELD_TEXT_LEN);
 
-                fieldName = fieldName.TrimEnd(COMMAVALUES);
-                fieldName = fieldName.Trim(COMMAVALUES);
+                fieldName = fieldName.TrimEnd(SPACEVALUES);
+                fieldName = fieldName.Trim(SPACEVALUES);
 
                 m_DTfieldList[i].Name  = fieldName;
             }
@@ -604,7 +604,7 @@ namespace OmnicSpecifics
 
             //
             // Fill fieldList[] with textual names from 
-            char[] COMMAVALUES = new char[] {' '};
+            char[] SPACEVALUES = new char[] {' '};
 
             string	fieldName	= "";
             
@@ -614,15 +614,15 @@ namespace OmnicSpecifics
 
                 fieldName = GetStrField(s, fieldPos + AP36_TEXT_FIELD_CODE_LEN,AP36_TEXT_FIELD_TEXT_LEN);
                 
-                fieldName = fieldName.TrimEnd(COMMAVALUES);
-                fieldName = fieldName.Trim(COMMAVALUES);
+                fieldName = fieldName.TrimEnd(SPACEVALUES);
+                fieldName = fieldName.Trim(SPACEVALUES);
 
                 this.m_TXfieldList[i].Name  = fieldName;
             }
         }
         #endregion
 
-        #region private xxConvert(s,pos,len) family: fields extraction from header
+        #region private GetXxxField(s,pos,len) family: fields extraction from header
 
         /// <summary>
         /// Gives old-style status only to file names starting with "sea" followed by digits under
@@ -872,8 +872,8 @@ namespace OmnicSpecifics
                     envalue.Remove(0, envalue.Length);
                 }
 
-                int realType = this.m_TXfieldList[i].ID;
-                switch ( realType )
+                int fieldCode = this.m_TXfieldList[i].ID;
+                switch ( fieldCode )
                 {
                     // FIELD_TEXT_ENTRY == 100
                     case FIELD_TEXT_ENTRY:
@@ -967,7 +967,7 @@ namespace OmnicSpecifics
                         // Only text-group codes (100..199) are decoded; any other code is shown as
                         // "-" and its payload is skipped using the length byte, so the stream
                         // stays aligned.
-                        if ( (realType / FIELD_TEXT_ENTRY) == AP36_CHARACTER)
+                        if ( (fieldCode / FIELD_TEXT_ENTRY) == AP36_CHARACTER)
                         {
                             for (int j = 0; j < nBytes; j++)
                             {
