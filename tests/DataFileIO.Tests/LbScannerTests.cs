@@ -13,7 +13,7 @@ using Xunit;
 namespace DataFileIO.Tests
 {
    /// <summary>
-   /// Each job of the reader, through LbScanner and LbReader as a host calls them.
+   /// What the reader does, through LbScanner and LbReader as a host calls them.
    /// </summary>
    public class LbScannerTests : IDisposable
    {
