@@ -300,13 +300,15 @@ namespace DataFileIO
             do
             {
                newString.Append(currChar);
+               if(currChar == '.')
+                  AllowFloats = false;
 
                currChar = (char)stream.Read();
 
                if(currChar == ',')
                   currChar = '.';
 
-               IsNumDig = isNumber(currChar, AllowFloats && newString.ToString().IndexOf('.') < 0);
+               IsNumDig = isNumber(currChar, AllowFloats);
             } while(IsNumDig);
          }
          // Precaution against failure - always return a vaguely valid string
